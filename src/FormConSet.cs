@@ -77,11 +77,16 @@ namespace MotorAccess
             MotorAccess.PackResolve.frmMain.ReFreshSetGridView();
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private async void button3_Click(object sender, EventArgs e)
         {
-            // The task is not awaited, but the check boxes are read before its first await, so
-            // their states are taken before the OK result closes the dialog.
-            SaveSettingAsync();
+            // The check boxes are read before the save's first await, so their states are taken
+            // before the OK result closes the dialog.
+            try { await SaveSettingAsync(); }
+            catch (Exception ex)
+            {
+                DialogResult = DialogResult.None;
+                MessageBox.Show(ex.Message, "提示", MessageBoxButtons.OK);
+            }
         }
 
         private void FormConSet_Load(object sender, EventArgs e)

@@ -82,10 +82,14 @@ namespace MotorAccess
 
             MotorAccess.PackResolve.frmMain.ReFreshSetGridView();
         }
-        private void button2_Click(object sender, EventArgs e)
+        private async void button2_Click(object sender, EventArgs e)
         {
-            SaveSettingAsync();
-
+            try { await SaveSettingAsync(); }
+            catch (Exception ex)
+            {
+                DialogResult = DialogResult.None;
+                MessageBox.Show(ex.Message, "提示", MessageBoxButtons.OK);
+            }
         }
 
         protected override void Dispose(bool disposing)
