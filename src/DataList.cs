@@ -96,7 +96,7 @@ namespace MotorAccess
 			else
 			{
 				_properties.Add(binder.Name, value);
-				return false;
+				return true;
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace MotorAccess
 
 			foreach (var property in properties)
 			{
-				var value = _properties[property.Name];
+				var value = GetField(property.Name);
 
 				Object safeValue = null;
 
@@ -152,7 +152,7 @@ namespace MotorAccess
 
 			foreach (var fieldinfo in fields)
 			{
-				var value = _properties[fieldinfo.Name];
+				var value = GetField(fieldinfo.Name);
 
 				Object safeValue = null;
 
