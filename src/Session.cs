@@ -114,7 +114,7 @@ namespace MotorAccess
             if (_rmtSession != _SESSIONSTATE.SESSION_REQU)
             {
                 TimeSpan ts = DateTime.Now - _rmtmark;
-                _rmtRequWait = (int)ts.TotalMilliseconds;
+                _rmtRequWait = _rmtmark == DateTime.MinValue ? 0 : (int)ts.TotalMilliseconds;
                 _rmtmark = DateTime.Now;
                 _rmtSession = _SESSIONSTATE.SESSION_REQU;
             }

@@ -77,7 +77,7 @@ namespace MotorAccess
 			_var = var;
 			_addr = addr;
 			_rw = rw;
-			_def = (ushort)(Convert.ToInt32(def));
+			_def = list.ConvertSetData(def);
 			_val = 0;
 		}
 
@@ -107,7 +107,7 @@ namespace MotorAccess
             {
 				return -1;
             }
-            return 1;
+            return this.val > other.val ? 1 : 0;
         }
 
         public override string ToString()
@@ -208,7 +208,7 @@ namespace MotorAccess
             for (int idx1 = 0; idx1 < vars.Length; idx1++)
             {
                 string var = vars[idx1].Trim();
-                if (string.IsNullOrEmpty(var)) return;
+                if (string.IsNullOrEmpty(var)) continue;
                 Register reg = regs[var];
                 ushort addr = reg.addr;
                 ushort val = reg.val;
@@ -239,7 +239,7 @@ namespace MotorAccess
         System.Text.Encoding ascii = System.Text.Encoding.ASCII;    //in case of write ascii encode 
         System.Text.Encoding unicode = System.Text.Encoding.Unicode;//in case of write unicode encode
 
-        private ushort ConvertSetData(string istr)
+        internal ushort ConvertSetData(string istr)
         {
             bool isHex = Regex.IsMatch(istr, @"\b0x[\da-fA-F]+\b");
             bool isBin = Regex.IsMatch(istr, @"\b0b[01]+\b");
