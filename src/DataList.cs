@@ -40,18 +40,18 @@ namespace MotorAccess
 
 			PropertyInfo[] properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
-			foreach (PropertyInfo sloat in properties)
+			foreach (PropertyInfo property in properties)
 			{
-				Object value = type.GetProperty(sloat.Name)?.GetValue(obj, null);
-				_properties.Add(sloat.Name, value);
+				Object value = type.GetProperty(property.Name)?.GetValue(obj, null);
+				_properties.Add(property.Name, value);
 			}
 
 			FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
 
-			foreach (FieldInfo sloat in fields)
+			foreach (FieldInfo field in fields)
 			{
-				Object value = sloat.GetValue(obj);
-				_properties.Add(sloat.Name, value);
+				Object value = field.GetValue(obj);
+				_properties.Add(field.Name, value);
 			}
 
 			return this;
@@ -110,9 +110,9 @@ namespace MotorAccess
 					|| (typeInterface.IsGenericType && dictInterface == typeInterface.GetGenericTypeDefinition())));
 		}
 
-		public T Convert0bject<T>() where T : new()
+		public T ConvertObject<T>() where T : new()
 		{
-			T sloat = new T();
+			T result = new T();
 
 			PropertyInfo[] properties = typeof(T).GetProperties();
 
@@ -145,7 +145,7 @@ namespace MotorAccess
 					}
 				}
 
-				property.SetValue(sloat, safeValue, null);
+				property.SetValue(result, safeValue, null);
 			}
 
 			FieldInfo[] fields = typeof(T).GetFields();
@@ -179,10 +179,10 @@ namespace MotorAccess
 					}
 				}
 
-				fieldinfo.SetValue(sloat, safeValue);
+				fieldinfo.SetValue(result, safeValue);
 			}
 
-			return sloat;
+			return result;
 		}
 	}
 }
