@@ -19,7 +19,7 @@ namespace MotorAccess
                 if (_reginst == null)
                 {
                     _reginst = new RegContent(configPath);
-                    for (Register._REGISTER_TYPE i = Register._REGISTER_TYPE.EN_REGISTER_SYSTEM; (int)i <= 6; i++)
+                    for (Register._REGISTER_TYPE i = Register._REGISTER_TYPE.EN_REGISTER_SYSTEM; i <= Register._REGISTER_TYPE.EN_REGISTER_SCHEME3; i++)
                         _reginst.ReadSection(i);
                 }
                 return _reginst;
@@ -32,7 +32,7 @@ namespace MotorAccess
                 if (_setting == null)
                 {
                     _setting = new SetContent(regdata);
-                    for(MotorSet._SET_TYPE i = MotorSet._SET_TYPE.EN_START_SET; (int)i <= 10;i++)
+                    for(MotorSet._SET_TYPE i = MotorSet._SET_TYPE.EN_START_SET; i <= MotorSet._SET_TYPE.EN_IO_SET;i++)
                         _setting.ReadSetting(i);
                 }
 
@@ -59,9 +59,9 @@ namespace MotorAccess
             if ((addr & 0x0f00) > 0)
             {
                 byte scm = (byte)((addr & 0x0f00) >> 8);
-                if (scm >3) return null;
+                if (scm > Register.REG_SCHEME_COUNT) return null;
 
-                rtp = (global::MotorAccess.Register._REGISTER_TYPE)(4 + ((int)scm - 1));
+                rtp = Register._REGISTER_TYPE.EN_REGISTER_SCHEME1 + (scm - 1);
                 rlst = regdata[Register.REGIST_SECTION[(int)rtp]];
                 reg = rlst.Address(addr);
             }
@@ -69,7 +69,7 @@ namespace MotorAccess
             {
                 byte id = (byte)((addr & 0x00f0) >> 4);
                 if(id >= 4) return null;
-                rtp = (Register._REGISTER_TYPE)(0 + id);
+                rtp = (Register._REGISTER_TYPE)id;
                 rlst = regdata[Register.REGIST_SECTION[(int)rtp]];
                 reg = rlst.Address(addr);
             }
@@ -159,7 +159,6 @@ namespace MotorAccess
             DataList datalst = new DataList();
             string sname = MotorSet.SET_SECTION[seleidx];
             SetList setctn = frmset[sname];
-            string rsec = setctn.RegSection;
             UInt16[] dlst = new UInt16[1];
             for (int i = 0; i < setctn.Count; i++)
             {
@@ -177,7 +176,6 @@ namespace MotorAccess
         {
             string sname = MotorSet.SET_SECTION[seleidx];
             SetList setctn = frmset[sname];
-            string rsec = setctn.RegSection;
             UInt16[] dlst = new UInt16[1];
             for (int i = 0; i < setctn.Count; i++)
             {
