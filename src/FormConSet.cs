@@ -74,7 +74,7 @@ namespace MotorAccess
             
             await Content.SaveSettingValuesAsync((int)_set_tp, _datalst);
             
-            MotorAccess.PackResolve.frmMain.ReFreshSetGridView();
+            PackResolve.frmMain.ReFreshSetGridView();
         }
 
         private async void button3_Click(object sender, EventArgs e)

@@ -89,7 +89,7 @@ namespace MotorAccess
 
             await Content.SaveSettingValuesAsync((int)_set_tp, _datalst);
 
-            MotorAccess.PackResolve.frmMain.ReFreshSetGridView();
+            PackResolve.frmMain.ReFreshSetGridView();
         }
 
         private async void button2_Click(object sender, EventArgs e)

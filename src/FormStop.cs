@@ -80,7 +80,7 @@ namespace MotorAccess
             // Awaited so the grid refresh shows the saved values.
             await Content.SaveSettingValuesAsync((int)_set_tp, _datalst);
 
-            MotorAccess.PackResolve.frmMain.ReFreshSetGridView();
+            PackResolve.frmMain.ReFreshSetGridView();
         }
         private async void button2_Click(object sender, EventArgs e)
         {

@@ -147,7 +147,7 @@ namespace MotorAccess
             {
                 _session.SendRequest();
                 frmMain.Community_Append(SendStr, true);
-                serialPort.Write(sbuffer.Buffer, 0, (int)sbuffer.Length);
+                serialPort.Write(sbuffer.Buffer, 0, sbuffer.Length);
                 
                 await Task.Run(()=>
                 {
@@ -264,7 +264,7 @@ namespace MotorAccess
                 default:
                     return false;
             }
-            return _recvcon.ertp == _PKERRTYPE.PKERR_NONE ? true : false;
+            return _recvcon.ertp == _PKERRTYPE.PKERR_NONE;
         }
 
 

@@ -169,8 +169,7 @@ namespace MotorAccess
             _list.Clear();
             for(int i = 0; i < list.Count; i++)
             {
-                Variable data = list[i];
-                _list.Add(data);
+                _list.Add(list[i]);
             }
             _datastate = list._datastate;
         }
@@ -202,19 +201,14 @@ namespace MotorAccess
             _regsection = IniConfigHelper.ReadIniData(_setname, "register", "", content.inifile).Trim();
             RegList regs = content[_regsection];
             string list_var = IniConfigHelper.ReadIniData(_setname, "variable", "", content.inifile);
-            char[] sp = { ',' };
-            string[] vars = list_var.Split(sp);
+            string[] vars = list_var.Split(',');
             _list.Clear();
             for (int idx1 = 0; idx1 < vars.Length; idx1++)
             {
                 string var = vars[idx1].Trim();
                 if (string.IsNullOrEmpty(var)) continue;
                 Register reg = regs[var];
-                ushort addr = reg.addr;
-                ushort val = reg.val;
-                ushort def = reg.defa;
-                Variable info = new Variable(var, addr, val, def);
-                _list.Add(info);
+                _list.Add(new Variable(var, reg.addr, reg.val, reg.defa));
             }
         }
     }
